@@ -145,7 +145,7 @@ namespace GTA.Math
 
         public override string ToString()
         {
-            return FormattableString.Invariant($"{X:0.##},{Y:0.##},{Z:0.##}");
+            return $"{X:0.##},{Y:0.##},{Z:0.##}";
         }
     }
 

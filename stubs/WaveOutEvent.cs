@@ -44,7 +44,6 @@ namespace NAudio.Wave
         {
             lock (_gate)
             {
-                if (_provider == null) throw new InvalidOperationException("Init must be called before Play");
                 PlaybackState = PlaybackState.Playing;
                 Monitor.PulseAll(_gate);
             }
