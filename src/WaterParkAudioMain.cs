@@ -218,8 +218,9 @@ namespace WaterParkAudioSphere666
             }
 
             // An audio setup failure must not stop the script from loading. Lights and spotlights
-            // still run without sound.
-            try { InitNAudioAudio(); } catch { }
+            // still run without sound: what was built is released, so no tick uses a half-built
+            // player.
+            try { InitNAudioAudio(); } catch { OnScriptAbortCleanup(this, EventArgs.Empty); }
             Tick += OnGameFrameUpdate;
             Aborted += OnScriptAbortCleanup;
         }
@@ -238,6 +239,7 @@ namespace WaterParkAudioSphere666
             // separately from the wave stream.
             _audioZone.AudioMemoryStream = new MemoryStream();
             stream.CopyTo(_audioZone.AudioMemoryStream);
+            stream.Dispose();
             _audioZone.AudioMemoryStream.Position = 0;
             _audioZone.WaveStream = new LoopWaveStream(new WaveFileReader(_audioZone.AudioMemoryStream));
             _audioZone.AudioPlayer = new WaveOutEvent();
@@ -285,9 +287,9 @@ namespace WaterParkAudioSphere666
         }
 
         /// <summary>
-        /// Standard quaternion to Euler conversion in radians. The result is packed as (yaw, pitch,
-        /// roll). For example, (0, 0, 0.7071, 0.7071) gives yaw atan2(1, 0) = π/2, with pitch and
-        /// roll 0.
+        /// Standard quaternion to Euler conversion. The result is packed as (pitch, roll, yaw) in
+        /// degrees, the form CreateProp takes. For example, (0, 0, 0.7071, 0.7071) gives yaw
+        /// atan2(1, 0) = 90, with pitch and roll 0.
         /// </summary>
         private Vector3 QuatToEuler(Quaternion q)
         {
@@ -304,7 +306,8 @@ namespace WaterParkAudioSphere666
             float t3 = 2.0f * (w * z + x * y);
             float t4 = 1.0f - 2.0f * (y * y + z * z);
             float yaw = (float)Math.Atan2(t3, t4);
-            return new Vector3(yaw, pitch, roll);
+            float toDeg = 180f / (float)Math.PI;
+            return new Vector3(pitch * toDeg, roll * toDeg, yaw * toDeg);
         }
 
         private void SpawnSingleLight(MapLightEntity light)
@@ -375,14 +378,15 @@ namespace WaterParkAudioSphere666
             _globalAnimTimer += Game.LastFrameTime;
             float distanceToAudioCenter = Vector3.Distance(playerPos, _audioZone.SphereCenter);
             float targetVolume = GetVolumeByDistance(distanceToAudioCenter);
-            // When the sound resource was missing, no player exists and all audio work is skipped.
+            // When the sound resource was missing or the audio setup failed, no player exists and
+            // all audio work is skipped.
             // The volume target is still computed.
             if (_audioZone.AudioPlayer != null)
             {
                 // Eases the player volume toward the target. At 60 fps the frame time is about
                 // 0.0167 s, so each frame closes about 13% of the gap and the change reaches most
-                // of the way within half a second.
-                float volumeChangeRate = 8f * Game.LastFrameTime;
+                // of the way within half a second. A frame of 1/8 s or longer closes the whole gap.
+                float volumeChangeRate = Math.Min(1f, 8f * Game.LastFrameTime);
                 _audioZone.AudioPlayer.Volume += (targetVolume - _audioZone.AudioPlayer.Volume) * volumeChangeRate;
                 // The play range and the fade distance are both 200 m, so pausing happens where
                 // the target volume has already reached 0. Exactly 200 m still counts as inside.

@@ -21,6 +21,9 @@ namespace NAudio.Wave
         // The device opened last, for the host's part to read.
         public static WaveOutEvent Latest { get; private set; }
 
+        // When set, Init fails as it does on a machine with no sound output device.
+        public static bool NoDevice { get; set; }
+
         public PlaybackState PlaybackState { get; private set; }
         public long BytesPlayed { get; private set; }
         public bool IsDisposed { get; private set; }
@@ -37,11 +40,13 @@ namespace NAudio.Wave
 
         public void Init(IWaveProvider waveProvider)
         {
+            if (NoDevice) throw new InvalidOperationException("No sound output device");
             _provider = waveProvider;
         }
 
         public void Play()
         {
+            if (_provider == null) throw new InvalidOperationException("Must call Init first");
             lock (_gate)
             {
                 PlaybackState = PlaybackState.Playing;

@@ -71,12 +71,14 @@ namespace WaterParkAudioSphere666.Tests
             Assert.All(props, p => Assert.Equal(200, p.LodDistance));
             Assert.Equal(new Vector3(-2764.127f, -208.2752f, 37.750275f), props[0].Position);
             Assert.Equal(new Vector3(-2660.4692f, -111.08027f, 17.415802f), props[118].Position);
-            // The rotation is passed as (yaw, pitch, roll) in radians; turned back into a quaternion
+            // The rotation is passed as (pitch, roll, yaw) in degrees; turned back into a quaternion
             // it gives the listed one.
             Assert.Equal(new Vector3(0f, 0f, 0f), props[0].Rotation);
+            Assert.Equal(-55.0, props[1].Rotation.Z, 3);
             Quaternion listed = new Quaternion(-0.06508461f, -0.20642215f, -0.9311101f, 0.2935777f);
             Vector3 r = props[58].Rotation;
-            double cy = Math.Cos(r.X / 2), sy = Math.Sin(r.X / 2), cp = Math.Cos(r.Y / 2), sp = Math.Sin(r.Y / 2), cr = Math.Cos(r.Z / 2), sr = Math.Sin(r.Z / 2);
+            double half = Math.PI / 360;
+            double cp = Math.Cos(r.X * half), sp = Math.Sin(r.X * half), cr = Math.Cos(r.Y * half), sr = Math.Sin(r.Y * half), cy = Math.Cos(r.Z * half), sy = Math.Sin(r.Z * half);
             Assert.Equal(listed.X, sr * cp * cy - cr * sp * sy, 4);
             Assert.Equal(listed.Y, cr * sp * cy + sr * cp * sy, 4);
             Assert.Equal(listed.Z, cr * cp * sy - sr * sp * cy, 4);
@@ -110,6 +112,30 @@ namespace WaterParkAudioSphere666.Tests
             Run(1);
             Assert.Equal(PlaybackState.Playing, _device.PlaybackState);
             WaitFor(() => _device.BytesPlayed > pausedAt);
+
+            // A frame hitch closes the whole gap and no more.
+            Game.LastFrameTime = 0.5f;
+            Run(1);
+            Assert.Equal(0.25, _device.Volume, 4);
+            _script.RaiseAborted();
+        }
+
+        [Fact]
+        public void WithoutASoundDeviceTheLightsRunAndThePlayerIsReleased()
+        {
+            WaveOutEvent.NoDevice = true;
+            try
+            {
+                Start(22, CentralPoint);
+            }
+            finally
+            {
+                WaveOutEvent.NoDevice = false;
+            }
+            Run(95);
+            Assert.Equal(30, World.Props.Count);
+            Assert.NotEmpty(World.DrawnSpotLights);
+            Assert.True(_device.IsDisposed);
             _script.RaiseAborted();
         }
 
