@@ -378,8 +378,7 @@ namespace WaterParkAudioSphere666
             _globalAnimTimer += Game.LastFrameTime;
             float distanceToAudioCenter = Vector3.Distance(playerPos, _audioZone.SphereCenter);
             float targetVolume = GetVolumeByDistance(distanceToAudioCenter);
-            // When the sound resource was missing or the audio setup failed, no player exists and
-            // all audio work is skipped.
+            // When the sound resource was missing, no player exists and all audio work is skipped.
             // The volume target is still computed.
             if (_audioZone.AudioPlayer != null)
             {
