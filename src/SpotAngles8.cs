@@ -1,4 +1,3 @@
-// file: WaterParkAudioSphere666/SpotAngles8.cs
 using GTA;
 using GTA.Native;
 using GTA.Math;
