@@ -415,12 +415,12 @@ namespace WaterParkAudioSphere666
             // Breath scale for the beam colour: alphaSin runs from -1 to 1, so this runs from 0.25
             // to 1.0. At the bottom of the cycle every colour channel is cut to a quarter; at the
             // top it is used as is. For example, at alphaSin 0 the scale is 0.625.
-            float currentRadiusScale = ((alphaSin + 1f) * 0.375f + 0.25f);
+            float colorScale = ((alphaSin + 1f) * 0.375f + 0.25f);
             // Breath scale for the range and brightness passed to the draw call: 1.0 at alphaSin
             // -1 and 1.5 at alphaSin 1. With the bases below, the range runs from 320 to 480 and
             // the brightness from 52 to 78. Both breath scales share one sine, so colour, range
             // and brightness swell together.
-            float ambientColorRatio = ((alphaSin + 1f) / 2f * 0.5f + 1f);
+            float rangeIntensityScale = ((alphaSin + 1f) / 2f * 0.5f + 1f);
 
             // The common swing runs from -40 to 80 degrees, which is ±60 around 20. At 0.18 rad/s
             // of timer, one full swing takes about 34.9 s. Every beam at every point shares this
@@ -469,37 +469,37 @@ namespace WaterParkAudioSphere666
                     // The swing adds at most 0.28 (28 / 100) to the horizontal parts of a
                     // direction whose horizontal length is at most 1. The upward part is scaled to
                     // 40% so ground beams stay low and fan outward.
-                    Vector3 dirGroundDir = new Vector3(dirGx + offsetX / 100f, dirGy + offsetY / 100f, (dirGz * 40f / 100f));
+                    Vector3 groundDir = new Vector3(dirGx + offsetX / 100f, dirGy + offsetY / 100f, (dirGz * 40f / 100f));
 
                     // Sky beams point down (negative Z) with 35% of the vertical part. They share
                     // the same horizontal direction and swing as the ground beam under them, so
                     // each pair leans the same way.
-                    Vector3 dirSkyDir = new Vector3(dirSx + offsetX / 100f, dirSy + offsetY / 100f, (dirSz * 35f / 100f));
+                    Vector3 skyDir = new Vector3(dirSx + offsetX / 100f, dirSy + offsetY / 100f, (dirSz * 35f / 100f));
 
-                    // This value is the colour phase, not a field of view. Steps of π/2 repeat the
+                    // The colour phase of the spot. Steps of π/2 repeat the
                     // sine every four spots, so spots 0–3 and 4–7 get the same four colours.
-                    float fovJitter = (float)(spotIdx * Math.PI / 2f);
+                    float colorPhase = (float)(spotIdx * Math.PI / 2f);
                     // R, G and B are three sines offset by about 120 and 240 degrees (2π/3 and
                     // 4π/3), each mapped to 1..255 and then scaled by the breath. For example,
                     // spot 0 at full scale gives roughly (128, 238, 18); at quarter scale it gives
                     // roughly (32, 59, 4). The cast truncates toward zero.
-                    int spotR = (int)((Math.Sin(fovJitter) * 127d + 128d) * currentRadiusScale);
-                    int spotG = (int)((Math.Sin(fovJitter + 2.0943f) * 127d + 128d) * currentRadiusScale);
-                    int spotB = (int)((Math.Sin(fovJitter + 4.1887f) * 127d + 128d) * currentRadiusScale);
+                    int spotR = (int)((Math.Sin(colorPhase) * 127d + 128d) * colorScale);
+                    int spotG = (int)((Math.Sin(colorPhase + 2.0943f) * 127d + 128d) * colorScale);
+                    int spotB = (int)((Math.Sin(colorPhase + 4.1887f) * 127d + 128d) * colorScale);
 
-                    float baseRange = 320f * ambientColorRatio;
-                    float baseIntensity = 52f * ambientColorRatio;
+                    float baseRange = 320f * rangeIntensityScale;
+                    float baseIntensity = 52f * rangeIntensityScale;
 
                     // DRAW_SPOT_LIGHT lights only the current frame, so each beam is re-issued on
                     // every night tick.
                     if (distGround <= RenderCutDistance)
                     {
-                        Function.Call(Hash.DRAW_SPOT_LIGHT, groundPos.X, groundPos.Y, groundPos.Z, dirGroundDir.X, dirGroundDir.Y, dirGroundDir.Z, spotR, spotG, spotB, baseRange, baseIntensity, 0.35f, 0.015f, 0.0f);
+                        Function.Call(Hash.DRAW_SPOT_LIGHT, groundPos.X, groundPos.Y, groundPos.Z, groundDir.X, groundDir.Y, groundDir.Z, spotR, spotG, spotB, baseRange, baseIntensity, 0.35f, 0.015f, 0.0f);
                     }
 
                     if (distSky <= RenderCutDistance)
                     {
-                        Function.Call(Hash.DRAW_SPOT_LIGHT, skyPos.X, skyPos.Y, skyPos.Z, dirSkyDir.X, dirSkyDir.Y, dirSkyDir.Z, spotR, spotG, spotB, baseRange, baseIntensity, 0.35f, 0.015f, 0.0f);
+                        Function.Call(Hash.DRAW_SPOT_LIGHT, skyPos.X, skyPos.Y, skyPos.Z, skyDir.X, skyDir.Y, skyDir.Z, spotR, spotG, spotB, baseRange, baseIntensity, 0.35f, 0.015f, 0.0f);
                     }
                 }
             }
