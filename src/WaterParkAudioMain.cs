@@ -255,10 +255,10 @@ namespace WaterParkAudioSphere666
         /// </summary>
         private float GetVolumeByDistance(float distance)
         {
-            if (distance <= 0f) return 1f;
-            if (distance >= 200f) return 0f;
-            float ratio = (distance - 0f) / 200f;
-            float volume = 1f - ratio * 1f;
+            if (distance <= SingleAudioZone.MinDistance) return SingleAudioZone.MaxVolume;
+            if (distance >= SingleAudioZone.MaxDistance) return SingleAudioZone.MinVolume;
+            float ratio = (distance - SingleAudioZone.MinDistance) / (SingleAudioZone.MaxDistance - SingleAudioZone.MinDistance);
+            float volume = SingleAudioZone.MaxVolume - ratio * (SingleAudioZone.MaxVolume - SingleAudioZone.MinVolume);
             return (float)Math.Round(volume, 4);
         }
 
