@@ -476,8 +476,8 @@ namespace WaterParkAudioSphere666
                     // each pair leans the same way.
                     Vector3 skyDir = new Vector3(dirSx + offsetX / 100f, dirSy + offsetY / 100f, (dirSz * 35f / 100f));
 
-                    // The colour phase of the spot. Steps of π/2 repeat the
-                    // sine every four spots, so spots 0–3 and 4–7 get the same four colours.
+                    // The colour phase of the spot. Steps of π/2 repeat the sine every four spots,
+                    // so spots 0–3 and 4–7 get the same four colours.
                     float colorPhase = (float)(spotIdx * Math.PI / 2f);
                     // R, G and B are three sines offset by about 120 and 240 degrees (2π/3 and
                     // 4π/3), each mapped to 1..255 and then scaled by the breath. For example,
